@@ -54,7 +54,7 @@ namespace ManageExcel
                 cell.SetCellValue(c.Value);
                 cell.CellStyle = GetCellStyte(
                     c.FontSize == 0 ? fontSize : c.FontSize, c.ColorIndex, c.CellAlign);
-                if (c.CollSpan > 0)
+                if (c.CollSpan > 1)
                 {
                     sheet.AddMergedRegion(new CellRangeAddress(rownum, rownum, i, i + c.CollSpan - 1));
                 }
@@ -78,7 +78,7 @@ namespace ManageExcel
                     cell.SetCellValue(c.Value);
                     cell.CellStyle = GetCellStyte(
                         c.FontSize == 0 ? fontSize : c.FontSize, c.ColorIndex, c.CellAlign);
-                    if (c.CollSpan > 0)
+                    if (c.CollSpan > 1)
                     {
                         shet.AddMergedRegion(new CellRangeAddress(rownum, rownum, i, i + c.CollSpan - 1));
                     }

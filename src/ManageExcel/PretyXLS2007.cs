@@ -80,7 +80,7 @@ namespace ManageExcel
                     cell.SetCellType(CellType.Numeric);
                     cell.SetCellValue((double)(is_float));
                 }
-                if (c.CollSpan > 0)
+                if (c.CollSpan > 1)
                 {
                     sheet.AddMergedRegion(new CellRangeAddress(rownum, rownum, i, i + c.CollSpan - 1));
                 }
@@ -121,7 +121,7 @@ namespace ManageExcel
                     cell.SetCellType(CellType.Numeric);
                     cell.SetCellValue((double)(is_float));
                 }
-                if (c.CollSpan > 0)
+                if (c.CollSpan > 1)
                 {
                     sheet.AddMergedRegion(new CellRangeAddress(rowIndex, rowIndex, i, i + c.CollSpan - 1));
                 }
@@ -174,7 +174,7 @@ namespace ManageExcel
                         cell.SetCellValue((double)(is_float));
                     }
 
-                    if (c.CollSpan > 0)
+                    if (c.CollSpan > 1)
                     {
                         shet.AddMergedRegion(new CellRangeAddress(rownum, rownum, i, i + c.CollSpan - 1));
                     }
