@@ -2,7 +2,6 @@ using System;
 using System.Data;
 using System.IO;
 using System.Linq;
-using ManageExcel;
 using NPOI.HSSF.Util;
 using NPOI.SS.UserModel;
 

@@ -2,7 +2,6 @@ using System.Collections.Generic;
 using System.Data;
 using System.IO;
 using System.Linq;
-using ManageExcel;
 using NPOI.HSSF.Util;
 using NPOI.SS.UserModel;
 using NPOI.XSSF.UserModel;
@@ -12,7 +11,13 @@ namespace ManageExcel.Tests
 {
     public class ExtensionsTests
     {
-        private static ISheet Grid()
+        private static string[] Names(List<ICell> cells)
+        {
+            return cells.Select(c => c.StringCellValue).ToArray();
+        }
+
+        [Fact]
+        public void GetCells_ReadRangesColumnsAndRows()
         {
             var sheet = new XSSFWorkbook().CreateSheet("Grelha");
             for (int r = 0; r < 3; r++)
@@ -23,18 +28,6 @@ namespace ManageExcel.Tests
                     row.CreateCell(c).SetCellValue("" + (char)('A' + c) + (r + 1));
                 }
             }
-            return sheet;
-        }
-
-        private static string[] Names(List<ICell> cells)
-        {
-            return cells.Select(c => c.StringCellValue).ToArray();
-        }
-
-        [Fact]
-        public void GetCells_ReadRangesColumnsAndRows()
-        {
-            var sheet = Grid();
 
             Assert.Equal(new[] { "B2", "C2", "B3", "C3" }, Names(sheet.GetCells(1, 1)));
             Assert.Equal(new[] { "C2", "C3" }, Names(sheet.GetCellsFromColumn(2, 1)));

@@ -1,7 +1,6 @@
 using System.Collections.Generic;
 using System.Data;
 using System.IO;
-using ManageExcel;
 using NPOI.HSSF.UserModel;
 using NPOI.HSSF.Util;
 using NPOI.SS.UserModel;

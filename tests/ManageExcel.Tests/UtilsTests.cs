@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
-using ManageExcel;
 using NPOI.HSSF.UserModel;
 using NPOI.XSSF.UserModel;
 using Xunit;
