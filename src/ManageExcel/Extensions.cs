@@ -76,6 +76,8 @@ namespace ManageExcel
                 }
                 else
                 {
+                    while (table.Columns.Count < row.LastCellNum)
+                        table.Columns.Add();
                     var dataRow = table.NewRow();
                     for (int j = 0; j < row.LastCellNum; j++)
                     {
@@ -130,7 +132,9 @@ namespace ManageExcel
             var returnValue = new List<string>();
             foreach (var cell in cells)
             {
-                returnValue.Add(GetUniqueColumnName(returnValue, cell.StringCellValue.Trim()));
+                while (returnValue.Count < cell.ColumnIndex)
+                    returnValue.Add(GetUniqueColumnName(returnValue, ""));
+                returnValue.Add(GetUniqueColumnName(returnValue, cell.ToString().Trim()));
             }
             return returnValue;
         }

@@ -47,7 +47,7 @@ namespace ManageExcel
 
                 foreach (Object item in cells)
                 {
-                    nCells.Add(new PretyXLS2007.Cell(item.ToString(),
+                    nCells.Add(new PretyXLS2007.Cell(Convert.ToString(item),
                                                      1,
                                                      64,
                                                      HorizontalAlignment.Center));

@@ -1,3 +1,4 @@
+using System;
 using System.Collections.Generic;
 using System.Data;
 using System.IO;
@@ -48,19 +49,21 @@ namespace ManageExcel.Tests
             header.CreateCell(2).SetCellValue("Ativo");
             header.CreateCell(3).SetCellValue("Total");
             header.CreateCell(4).SetCellValue("Qtd");
+            header.CreateCell(6).SetCellValue(2024);
             var row = sheet.CreateRow(2);
             row.CreateCell(0).SetCellValue("Ana");
             row.CreateCell(1);
             row.CreateCell(2).SetCellValue(true);
             row.CreateCell(3).SetCellFormula("1+2");
             row.CreateCell(4).SetCellValue(4);
+            row.CreateCell(7).SetCellValue("extra");
 
             var table = sheet.ToDataTable(1);
 
             Assert.Equal("Dados", table.TableName);
-            Assert.Equal(new[] { "Nome", "Nome1", "Ativo", "Total", "Qtd" }, table.Columns.Cast<DataColumn>().Select(c => c.ColumnName));
+            Assert.Equal(new[] { "Nome", "Nome1", "Ativo", "Total", "Qtd", "Column1", "2024", "Column2" }, table.Columns.Cast<DataColumn>().Select(c => c.ColumnName));
             Assert.Single(table.Rows);
-            Assert.Equal(new object[] { "Ana", "[null]", "True", "=1+2", "4" }, table.Rows[0].ItemArray);
+            Assert.Equal(new object[] { "Ana", "[null]", "True", "=1+2", "4", DBNull.Value, DBNull.Value, "extra" }, table.Rows[0].ItemArray);
         }
 
         [Fact]

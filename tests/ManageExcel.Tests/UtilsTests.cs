@@ -48,12 +48,13 @@ namespace ManageExcel.Tests
             template.Write(input, true);
             input.Position = 0;
 
-            byte[] filled = Utils.FillExcel(new List<List<object>> { new List<object> { "Ana", 3 } }, input);
+            byte[] filled = Utils.FillExcel(new List<List<object>> { new List<object> { "Ana", 3, null } }, input);
 
             var result = Utils.LoadExcel(new MemoryStream(filled)).GetSheet("Modelo");
             Assert.Equal("Nome", result.GetRow(0).GetCell(0).StringCellValue);
             Assert.Equal("Ana", result.GetRow(1).GetCell(0).StringCellValue);
             Assert.Equal(3, result.GetRow(1).GetCell(1).NumericCellValue);
+            Assert.Equal("", result.GetRow(1).GetCell(2).StringCellValue);
             Assert.Equal(1, result.LastRowNum);
             Assert.Equal(0, result.NumMergedRegions);
         }
