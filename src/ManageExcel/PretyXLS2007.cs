@@ -64,21 +64,21 @@ namespace ManageExcel
                     cell.SetCellType(CellType.Formula);
                     cell.SetCellFormula(c.Value);
                 }
-                int is_int = 0;
-                double is_float = 0;
-                var isParsable = int.TryParse(c.Value, out is_int);
-                var isParsableFloater = false;
+                int intValue = 0;
+                double doubleValue = 0;
+                var isParsable = int.TryParse(c.Value, out intValue);
+                var isParsableDouble = false;
                 if (!isParsable)
-                    isParsableFloater = double.TryParse(c.Value, out is_float);
+                    isParsableDouble = double.TryParse(c.Value, out doubleValue);
                 if (isParsable)
                 {
                     cell.SetCellType(CellType.Numeric);
-                    cell.SetCellValue((int)(is_int));
+                    cell.SetCellValue(intValue);
                 }
-                if (isParsableFloater)
+                if (isParsableDouble)
                 {
                     cell.SetCellType(CellType.Numeric);
-                    cell.SetCellValue((double)(is_float));
+                    cell.SetCellValue(doubleValue);
                 }
                 if (c.CollSpan > 1)
                 {
@@ -105,21 +105,21 @@ namespace ManageExcel
                     cell.SetCellType(CellType.Formula);
                     cell.SetCellFormula(c.Value);
                 }
-                int is_int = 0;
-                double is_float = 0;
-                var isParsable = int.TryParse(c.Value, out is_int);
-                var isParsableFloater = false;
+                int intValue = 0;
+                double doubleValue = 0;
+                var isParsable = int.TryParse(c.Value, out intValue);
+                var isParsableDouble = false;
                 if (!isParsable)
-                    isParsableFloater = double.TryParse(c.Value, out is_float);
+                    isParsableDouble = double.TryParse(c.Value, out doubleValue);
                 if (isParsable)
                 {
                     cell.SetCellType(CellType.Numeric);
-                    cell.SetCellValue((int)(is_int));
+                    cell.SetCellValue(intValue);
                 }
-                if (isParsableFloater)
+                if (isParsableDouble)
                 {
                     cell.SetCellType(CellType.Numeric);
-                    cell.SetCellValue((double)(is_float));
+                    cell.SetCellValue(doubleValue);
                 }
                 if (c.CollSpan > 1)
                 {
@@ -157,21 +157,21 @@ namespace ManageExcel
                         cell.SetCellType(CellType.Formula);
                         cell.SetCellFormula(c.Value);
                     }
-                    int is_int = 0;
-                    double is_float = 0;
-                    var isParsable = int.TryParse(c.Value, out is_int);
-                    var isParsableFloater = false;
+                    int intValue = 0;
+                    double doubleValue = 0;
+                    var isParsable = int.TryParse(c.Value, out intValue);
+                    var isParsableDouble = false;
                     if (!isParsable)
-                        isParsableFloater = double.TryParse(c.Value, out is_float);
+                        isParsableDouble = double.TryParse(c.Value, out doubleValue);
                     if (isParsable)
                     {
                         cell.SetCellType(CellType.Numeric);
-                        cell.SetCellValue((int)(is_int));
+                        cell.SetCellValue(intValue);
                     }
-                    if (isParsableFloater)
+                    if (isParsableDouble)
                     {
                         cell.SetCellType(CellType.Numeric);
-                        cell.SetCellValue((double)(is_float));
+                        cell.SetCellValue(doubleValue);
                     }
 
                     if (c.CollSpan > 1)
