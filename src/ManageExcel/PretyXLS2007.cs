@@ -307,10 +307,10 @@ namespace ManageExcel
             palette.SetColorAtIndex(HSSFColor.Blue.Index, 0x66, 0xB2, 0xFF);
             palette.SetColorAtIndex(HSSFColor.Violet.Index, 0xCC, 0x99, 0xFF);
             palette.SetColorAtIndex(HSSFColor.Green.Index, 0x99, 0xFF, 0x99);
-            palette.SetColorAtIndex(HSSFColor.White.Index, (byte)255, (byte)255, (byte)255);
-            palette.SetColorAtIndex(HSSFColor.BlueGrey.Index, (byte)128, (byte)128, (byte)128);
-            palette.SetColorAtIndex(HSSFColor.Yellow.Index, (byte)255, (byte)255, (byte)0);
-            palette.SetColorAtIndex(HSSFColor.Red.Index, (byte)255, (byte)51, (byte)51);
+            palette.SetColorAtIndex(HSSFColor.White.Index, 255, 255, 255);
+            palette.SetColorAtIndex(HSSFColor.BlueGrey.Index, 128, 128, 128);
+            palette.SetColorAtIndex(HSSFColor.Yellow.Index, 255, 255, 0);
+            palette.SetColorAtIndex(HSSFColor.Red.Index, 255, 51, 51);
             palette.SetColorAtIndex(HSSFColor.Orange.Index, 0xCC, 0x66, 0x00);
             palette.SetColorAtIndex(HSSFColor.SeaGreen.Index, 0xCC, 0xFF, 0xCC);
             palette.SetColorAtIndex(HSSFColor.Indigo.Index, 0x99, 0x4C, 0x00);
