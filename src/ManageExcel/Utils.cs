@@ -1,9 +1,8 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
-using NPOI.HSSF.UserModel;
+using NPOI.HSSF.Util;
 using NPOI.SS.UserModel;
-using NPOI.XSSF.Model;
 using NPOI.XSSF.UserModel;
 
 namespace ManageExcel
@@ -30,7 +29,7 @@ namespace ManageExcel
 
         public static byte[] FillExcel(List<List<Object>> info, Stream file)
         {
-            PretyXLS2007 lPreety = new PretyXLS2007(new NPOI.XSSF.UserModel.XSSFWorkbook(file));
+            PretyXLS2007 lPreety = new PretyXLS2007(new XSSFWorkbook(file));
 
             //Removendo linha de exemplo do arquivo
             for (int i = 1; i <= lPreety.sheet.LastRowNum; i++)
@@ -49,7 +48,7 @@ namespace ManageExcel
                 {
                     nCells.Add(new PretyXLS2007.Cell(Convert.ToString(item),
                                                      1,
-                                                     64,
+                                                     HSSFColor.Automatic.Index,
                                                      HorizontalAlignment.Center));
                 }
 
