@@ -1,4 +1,3 @@
-using System;
 using System.Collections.Generic;
 using System.Linq;
 using NPOI.SS.UserModel;
@@ -71,7 +70,7 @@ namespace ManageExcel
                     var columns = GetDataColumns(row.Cells);
                     if (columns.Any())
                     {
-                        (table.Columns).AddRange(columns.ToArray());
+                        table.Columns.AddRange(columns.ToArray());
                     }
                 }
                 else
@@ -172,8 +171,7 @@ namespace ManageExcel
         {
             IWorkbook cWorkbook = Utils.LoadExcel(excelPath);
             var sheet = cWorkbook.GetSheetAt(0);
-            var table = sheet.ToDataTable(0);
-            return table;
+            return sheet.ToDataTable(0);
         }
 
     }
