@@ -1,5 +1,4 @@
 using NPOI.HSSF.Util;
-using NPOI.XSSF.Util;
 using NPOI.SS.Util;
 using NPOI.HSSF.UserModel;
 using NPOI.SS.UserModel;
@@ -7,7 +6,6 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using NPOI.XSSF.UserModel;
-using System;
 using MilaLia.Core.Extensions;
 using System.Data;
 
